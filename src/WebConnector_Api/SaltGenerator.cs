@@ -1,0 +1,8 @@
+using System;
+
+namespace Scada.WebEngine.Data.ScadaAPI;
+
+public static class SaltGenerator
+{
+    public static string GetNewSaltAsString() => ((ulong)Random.Shared.NextInt64(1, long.MaxValue)).ToString();
+}
