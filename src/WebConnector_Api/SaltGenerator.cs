@@ -4,5 +4,5 @@ namespace Scada.WebEngine.Data.ScadaAPI;
 
 public static class SaltGenerator
 {
-    public static string GetNewSaltAsString() => ((ulong)Random.Shared.NextInt64(1, long.MaxValue)).ToString();
+    public static string GetNewSaltAsString() => Random.Shared.NextInt64(1, long.MaxValue).ToString();
 }
